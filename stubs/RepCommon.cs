@@ -36,7 +36,7 @@ namespace RepCommon
         {
             _Configuration = configuration;
             LastExecutionWithoutErrorBase = derniereExecutionSansErreur;
-            var OutArgs = new CronTacheRunOutArgs { IsError = true };
+            var OutArgs = new CronTacheRunOutArgs();
             Run(ctx, OutArgs);
             return OutArgs;
         }

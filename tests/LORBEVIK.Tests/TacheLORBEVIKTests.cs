@@ -1,6 +1,6 @@
 using galreTo;
-using NetworkLayer.Comm;
 using MimeKit;
+using NetworkLayer.Comm;
 using Npgsql;
 using RepGestionBase;
 using System;
@@ -37,9 +37,10 @@ namespace LORBEVIK.Tests
         private static void Executer(string chaineConnexion, string sql)
         {
             using (var connexion = new NpgsqlConnection(chaineConnexion))
+            using (var commande = new NpgsqlCommand(sql, connexion))
             {
                 connexion.Open();
-                new NpgsqlCommand(sql, connexion).ExecuteNonQuery();
+                commande.ExecuteNonQuery();
             }
         }
     }
@@ -170,7 +171,6 @@ namespace LORBEVIK.Tests
 
             VerifierFichiers(Attendu(attenduCouleur, attenduMatiere, attenduTaille), obtenu, "MOD", "ART");
         }
-
 
         [Theory]
         [InlineData("", "Exportation de données Polaris terminée")]
