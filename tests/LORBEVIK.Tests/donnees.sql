@@ -22,7 +22,7 @@ INSERT INTO critmod VALUES (1, 1, 1, 1, 1, 1, '{R}'), (2, 1, 1, 1, 1, 1, '{O}');
 INSERT INTO libtaille VALUES (1, 'M');
 INSERT INTO code VALUES (1, '3760000000011', 0), (2, '03760000000011', 1);
 INSERT INTO critcode VALUES (1, 1, 1), (2, 2, 1);
-INSERT INTO article VALUES (1, '{R}', 1, 1, 1, 1, 5, 1, 10, 10.5, 25, 30), (2, '{R}', 1, 2, 1, 1, 4, 0, 10, 10.5, 25, 30),
+INSERT INTO article VALUES (1, '{R}', 1, 1, 1, 1, 5, 1, 10, 10.5, 1083.25, 1299.9), (2, '{R}', 1, 2, 1, 1, 4, 0, 10, 10.5, 25, 30),
     (3, '{O}', 2, 1, 1, 1, 0, 0, 11, 11, 20, 24);
 
 INSERT INTO entvte VALUES (1, '{J}', 1), (2, '{J}', 2), (3, '{A}', 1);

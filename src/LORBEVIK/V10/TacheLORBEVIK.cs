@@ -139,7 +139,7 @@ namespace galreTo
 
         private string GetMontant(decimal montant)
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0:n2}", montant);
+            return string.Format(CultureInfo.InvariantCulture, "{0:F2}", montant);
         }
 
         private string GetMontantTVA(decimal montant)
@@ -647,16 +647,16 @@ LEFT JOIN reglement as r USING(no_reglement) WHERE mr.t_lastmodif >= '{0}' and e
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;type;date_mouvement;id_article;id_livraison;quantité;montant_ht;montant_ttc");
-                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT '' || d.no_detmvt, d.t_lastmodif, 'RTF', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa
+                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT '' || d.no_detmvt, d.t_lastmodif, 'RTF', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa, d.qt_liv*(SELECT a.pva FROM article as a WHERE a.no_article = d.no_article)
 FROM detmvt as d LEFT JOIN ligmvt USING(no_ligmvt) LEFT JOIN entmvt as e USING(no_entmvt) WHERE (e.flag_type = 133 or e.flag_type = 134) and maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'
 UNION  
-SELECT '' || d.no_detmvt, d.t_lastmodif, 'RCF', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa
+SELECT '' || d.no_detmvt, d.t_lastmodif, 'RCF', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa, d.qt_liv*(SELECT a.pva FROM article as a WHERE a.no_article = d.no_article)
 FROM detmvt as d LEFT JOIN ligmvt USING(no_ligmvt) LEFT JOIN entmvt as e USING(no_entmvt) WHERE e.flag_type <= 63 and maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'
 UNION  
-SELECT '' || d.no_detmvt, d.t_lastmodif, 'COS', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa 
+SELECT '' || d.no_detmvt, d.t_lastmodif, 'COS', e.date_ent, d.no_article, '' || e.no_entmvt, d.qt_liv, d.qt_liv*d.pa, d.qt_liv*(SELECT a.pva FROM article as a WHERE a.no_article = d.no_article) 
 FROM detmvt as d LEFT JOIN ligmvt USING(no_ligmvt) LEFT JOIN entmvt as e USING(no_entmvt) WHERE e.flag_type >= 64 and e.flag_type < 256 and e.flag_type != 133 and e.flag_type != 134  and maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'
 UNION 
-SELECT 'T' || d.no_mvtdet, d.t_lastmodif, 'DEP', e.datevaleur, d.no_article, 'T' || e.no_mvtmagasin, d.qt_mvt * d.t_sens, d.qt_mvt*d.paht*d.t_sens 
+SELECT 'T' || d.no_mvtdet, d.t_lastmodif, 'DEP', e.datevaleur, d.no_article, 'T' || e.no_mvtmagasin, d.qt_mvt * d.t_sens, d.qt_mvt*d.paht*d.t_sens, d.qt_mvt*(SELECT a.pva FROM article as a WHERE a.no_article = d.no_article)*d.t_sens 
 FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USING(no_mvtmagasin) WHERE (typeent = 64 or typeent = 128) and e.maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.datevaleur >= '{2}'", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
                 {
                     int i = 0;
@@ -673,6 +673,8 @@ FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USI
                     file.Write(date.DataReader.GetString(i++));
                     file.Write(';');
                     file.Write(date.DataReader.GetString(i++));
+                    file.Write(';');
+                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
                     file.Write(';');
                     file.WriteLine(GetMontant(date.DataReader.GetDecimal(i++)));
                 });
