@@ -163,18 +163,18 @@ namespace galreTo
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;fournisseur;gln;code");
-                ((ContexteMetier)ctx).SQLReader(string.Format("SELECT no_fournisseur, t_lastmodif, nom,  gln, siret FROM fournisseur WHERE t_lastmodif >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult date)
+                ((ContexteMetier)ctx).SQLReader(string.Format("SELECT no_fournisseur, t_lastmodif, nom,  gln, siret FROM fournisseur WHERE t_lastmodif >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult resultat)
                 {
                     int i = 0;
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.WriteLine(GetChaine(date.DataReader.GetString(i++)));
+                    file.WriteLine(GetChaine(resultat.DataReader.GetString(i++)));
                 });
             }
 
@@ -236,26 +236,26 @@ cn6 = m.no_classification or
 cn7 = m.no_classification or
 cn8 = m.no_classification or  
 cn9 = m.no_classification or  
-cn10 = m.no_classification) WHERE GREATEST(m.t_lastmaj, c.t_lastmaj) >= '{2}'", _Configuration.Couleur == 0 ? 2 : _Configuration.Couleur, _Configuration.Matiere == 0 ? 1 : _Configuration.Matiere, StringSQL.FormatSQLDateTime(RefDate)), delegate (SQLReaderResult date)
+cn10 = m.no_classification) WHERE GREATEST(m.t_lastmaj, c.t_lastmaj) >= '{2}'", _Configuration.Couleur == 0 ? 2 : _Configuration.Couleur, _Configuration.Matiere == 0 ? 1 : _Configuration.Matiere, StringSQL.FormatSQLDateTime(RefDate)), delegate (SQLReaderResult resultat)
                 {
                     int i = 0;
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetMontantTVA(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontantTVA(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
                     if(_Configuration.Couleur > 0)
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i++)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     } else
                     {
                         i++;
@@ -263,123 +263,123 @@ cn10 = m.no_classification) WHERE GREATEST(m.t_lastmaj, c.t_lastmaj) >= '{2}'", 
                     file.Write(';');
                     if (_Configuration.Matiere > 0)
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i++)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     }
                     else
                     {
                         i++;
                     }
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
 
                     file.Write(';');
-                    if (!date.DataReader.IsDBNull(i++))
+                    if (!resultat.DataReader.IsDBNull(i++))
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i - 1)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i - 1)));
                     }
                     file.WriteLine();
                 });
@@ -402,40 +402,40 @@ LEFT JOIN magasin USING(no_magasin)
 LEFT JOIN libtaille as lt USING(no_libtaille)
 LEFT JOIN critmod as c USING(no_critmod)
 LEFT JOIN modele as m USING(no_modele)
-LEFT JOIN niveau{0} as n USING(no_niveau{0}) WHERE a.t_lastmodif >= '{1}' and a.no_magasin IN({2})", _Configuration.TailleBis == 0 ? 4 : _Configuration.TailleBis, StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins)), delegate (SQLReaderResult date)
+LEFT JOIN niveau{0} as n USING(no_niveau{0}) WHERE a.t_lastmodif >= '{1}' and a.no_magasin IN({2})", _Configuration.TailleBis == 0 ? 4 : _Configuration.TailleBis, StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins)), delegate (SQLReaderResult resultat)
                 {
                     int i = 0;
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetBoolean(date.DataReader.GetBoolean(i++)));
+                    file.Write(GetBoolean(resultat.DataReader.GetBoolean(i++)));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
                     if (_Configuration.TailleBis > 0)
                     {
-                        file.Write(GetChaine(date.DataReader.GetString(i++)));
+                        file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     }
                     else
                     {
@@ -459,38 +459,38 @@ LEFT JOIN entvte as e USING(no_entvte)
 LEFT JOIN carte as c USING(no_carte)
 LEFT JOIN membre as m USING(no_membre)
 LEFT JOIN familleclient USING(no_familleclient)
-LEFT JOIN adresses as a USING(no_adresses) WHERE l.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and e.no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
+LEFT JOIN adresses as a USING(no_adresses) WHERE l.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and e.no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult resultat)
 {
     int i = 0;
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetChaine(date.DataReader.GetString(i++)));
+    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.WriteLine(GetBoolean(date.DataReader.GetBoolean(i++)));
+    file.WriteLine(GetBoolean(resultat.DataReader.GetBoolean(i++)));
 });
             }
         }
@@ -507,42 +507,42 @@ d.qt_vte, d.pvtttc, d.pvtht, a.pa, d.pamp, d.taxe1, d.tva, d.remise + d.remisear
 FROM detvte as d
 LEFT JOIN ligvte as l USING(no_ligvte)
 LEFT JOIN entvte as e USING(no_entvte)
-LEFT JOIN article as a USING(no_article) WHERE d.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and e.no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
+LEFT JOIN article as a USING(no_article) WHERE d.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and e.no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult resultat)
 {
     int i = 0;
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontantTVA(date.DataReader.GetDecimal(i++) - 1.0M));
+    file.Write(GetMontantTVA(resultat.DataReader.GetDecimal(i++) - 1.0M));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetBoolean(date.DataReader.GetBoolean(i++)));
+    file.Write(GetBoolean(resultat.DataReader.GetBoolean(i++)));
     file.Write(';');
-    file.WriteLine(GetBoolean(date.DataReader.GetBoolean(i++)));
+    file.WriteLine(GetBoolean(resultat.DataReader.GetBoolean(i++)));
 });
             }
         }
@@ -553,18 +553,18 @@ LEFT JOIN article as a USING(no_article) WHERE d.t_lastmodif >= '{0}' and e.date
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;code_postal;ville;pays");
-                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT m.no_membre, GREATEST(m.t_lastmaj, a.t_lastmaj, p.t_lastmodif), a.code_postal, a.ville, p.iso_3166a3 FROM membre as m LEFT JOIN familleclient USING(no_familleclient) LEFT JOIN adresses as a USING(no_adresses) LEFT JOIN pays as p USING(no_pays) WHERE GREATEST(m.t_lastmaj, a.t_lastmaj, p.t_lastmodif) >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult date)
+                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT m.no_membre, GREATEST(m.t_lastmaj, a.t_lastmaj, p.t_lastmodif), a.code_postal, a.ville, p.iso_3166a3 FROM membre as m LEFT JOIN familleclient USING(no_familleclient) LEFT JOIN adresses as a USING(no_adresses) LEFT JOIN pays as p USING(no_pays) WHERE GREATEST(m.t_lastmaj, a.t_lastmaj, p.t_lastmodif) >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult resultat)
 {
     int i = 0;
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(GetChaine(date.DataReader.GetString(i++)));
+    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
     file.Write(';');
-    file.Write(GetChaine(date.DataReader.GetString(i++)));
+    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
     file.Write(';');
-    file.WriteLine(GetChaine(date.DataReader.GetString(i++)));
+    file.WriteLine(GetChaine(resultat.DataReader.GetString(i++)));
 });
             }
         }
@@ -576,34 +576,34 @@ LEFT JOIN article as a USING(no_article) WHERE d.t_lastmodif >= '{0}' and e.date
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;id_client;type_carte;date_emission;date_fin_validite;date_dernière_utilisation;nb_utilisations;active;nb_points");
-                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT c.no_carte, c.t_lastmodif, c.no_membre, tc.libelle, c.date_emit, c.date_validite, c.date_passage, c.total_passage, (c.quarantaine + tc.quarantaine) = 0 and (c.date_validite is null or c.date_validite >= now()), c.n_point  FROM carte as c LEFT JOIN typecarte as tc USING(no_typecarte) WHERE c.t_lastmodif >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult date)
+                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT c.no_carte, c.t_lastmodif, c.no_membre, tc.libelle, c.date_emit, c.date_validite, c.date_passage, c.total_passage, (c.quarantaine + tc.quarantaine) = 0 and (c.date_validite is null or c.date_validite >= now()), c.n_point  FROM carte as c LEFT JOIN typecarte as tc USING(no_typecarte) WHERE c.t_lastmodif >= '{0}'", StringSQL.FormatSQLDateTime(RefDateFull)), delegate (SQLReaderResult resultat)
 {
     int i = 0;
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetChaine(date.DataReader.GetString(i++)));
+    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
     file.Write(';');
-    file.Write(GetDate(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDate(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    if (!date.DataReader.IsDBNull(i++))
+    if (!resultat.DataReader.IsDBNull(i++))
     {
-        file.Write(GetDate(date.DataReader.GetDateTime(i - 1)));
+        file.Write(GetDate(resultat.DataReader.GetDateTime(i - 1)));
     }
     file.Write(';');
-    if (!date.DataReader.IsDBNull(i++))
+    if (!resultat.DataReader.IsDBNull(i++))
     {
-        file.Write(GetDate(date.DataReader.GetDateTime(i - 1)));
+        file.Write(GetDate(resultat.DataReader.GetDateTime(i - 1)));
     }
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetBoolean(date.DataReader.GetBoolean(i++)));
+    file.Write(GetBoolean(resultat.DataReader.GetBoolean(i++)));
     file.Write(';');
-    file.WriteLine(GetChaine(date.DataReader.GetString(i++)));
+    file.WriteLine(GetChaine(resultat.DataReader.GetString(i++)));
 });
             }
         }
@@ -621,22 +621,22 @@ LEFT JOIN entvte as e USING(no_entvte)
 LEFT JOIN monnaies As mm USING(no_monnaies)
 LEFT JOIN magasin as ma USING(no_magasin)
 LEFT JOIN monnaies As mma on(ma.no_monnaies = mma.no_monnaies)
-LEFT JOIN reglement as r USING(no_reglement) WHERE mr.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
+LEFT JOIN reglement as r USING(no_reglement) WHERE mr.t_lastmodif >= '{0}' and e.date_vte >= '{2}' and no_magasin IN({1})", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult resultat)
 {
     int i = 0;
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(date.DataReader.GetString(i++));
+    file.Write(resultat.DataReader.GetString(i++));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
     file.Write(';');
-    file.WriteLine(GetChaine(date.DataReader.GetString(i++)));
+    file.WriteLine(GetChaine(resultat.DataReader.GetString(i++)));
 });
             }
         }
@@ -657,26 +657,26 @@ SELECT '' || d.no_detmvt, d.t_lastmodif, 'COS', e.date_ent, d.no_article, '' || 
 FROM detmvt as d LEFT JOIN ligmvt USING(no_ligmvt) LEFT JOIN entmvt as e USING(no_entmvt) WHERE e.flag_type >= 64 and e.flag_type < 256 and e.flag_type != 133 and e.flag_type != 134  and maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'
 UNION 
 SELECT 'T' || d.no_mvtdet, d.t_lastmodif, 'DEP', e.datevaleur, d.no_article, 'T' || e.no_mvtmagasin, d.qt_mvt * d.t_sens, d.qt_mvt*d.paht*d.t_sens, d.qt_mvt*(SELECT a.pva FROM article as a WHERE a.no_article = d.no_article)*d.t_sens 
-FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USING(no_mvtmagasin) WHERE (typeent = 64 or typeent = 128) and e.maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.datevaleur >= '{2}'", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
+FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USING(no_mvtmagasin) WHERE (typeent = 64 or typeent = 128) and e.maj = 2 and d.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.datevaleur >= '{2}'", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult resultat)
                 {
                     int i = 0;
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDate(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDate(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.WriteLine(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.WriteLine(GetMontant(resultat.DataReader.GetDecimal(i++)));
                 });
             }
 
@@ -689,14 +689,14 @@ FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USI
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;statut;id_fournisseur;date_commande;bon_commande;quantite;montant_achat_ht;montant_vente_ttc");
-                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT e.no_entcde, e.t_lastmodif, e.annulation, no_fournisseur, e.date_ent, e.libelle, e.qt_cde - e.qt_ann, e.pa - e.patheo_ann, e.pv  FROM entcde as e where maj = 2 and e.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult date)
+                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT e.no_entcde, e.t_lastmodif, e.annulation, no_fournisseur, e.date_ent, e.libelle, e.qt_cde - e.qt_ann, e.pa - e.patheo_ann, e.pv  FROM entcde as e where maj = 2 and e.t_lastmodif >= '{0}' and e.no_magasin IN({1}) and e.date_ent >= '{2}'", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), StringSQL.FormatSQLDateTime(RefDateMax)), delegate (SQLReaderResult resultat)
                 {
                     int i = 0;
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    if (!date.DataReader.GetBoolean(i++))
+                    if (!resultat.DataReader.GetBoolean(i++))
                     {
                         file.Write("ENV");
                     }
@@ -705,17 +705,17 @@ FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USI
                         file.Write("ANN");
                     }
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetDate(date.DataReader.GetDateTime(i++)));
+                    file.Write(GetDate(resultat.DataReader.GetDateTime(i++)));
                     file.Write(';');
-                    file.Write(GetChaine(date.DataReader.GetString(i++)));
+                    file.Write(GetChaine(resultat.DataReader.GetString(i++)));
                     file.Write(';');
-                    file.Write(date.DataReader.GetString(i++));
+                    file.Write(resultat.DataReader.GetString(i++));
                     file.Write(';');
-                    file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                     file.Write(';');
-                    file.WriteLine(GetMontant(date.DataReader.GetDecimal(i++)));
+                    file.WriteLine(GetMontant(resultat.DataReader.GetDecimal(i++)));
                 });
             }
         }
@@ -726,14 +726,14 @@ FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USI
             using (StreamWriter file = new StreamWriter(new NonClosingStream(zip), Encoding.UTF8, 512))
             {
                 file.WriteLine("id;date_modification;statut;id_commande;id_fournisseur;date_livraison;bon_Reception;quantite;montant_achat_ht;montant_vente_ttc");
-                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT e.no_entmvt, e.t_lastmodif, e.annulation, e.no_entcde, no_fournisseur, e.date_ent, e.libelle, e.qt_liv, e.pa, e.pv  FROM entmvt as e WHERE flag_type <= 63 and maj = 2 and e.t_lastmodif >= '{0}' and e.no_magasin IN({1}) ", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), RefDateMax), delegate (SQLReaderResult date)
+                ((ContexteMetier)ctx).SQLReader(string.Format(@"SELECT e.no_entmvt, e.t_lastmodif, e.annulation, e.no_entcde, no_fournisseur, e.date_ent, e.libelle, e.qt_liv, e.pa, e.pv  FROM entmvt as e WHERE flag_type <= 63 and maj = 2 and e.t_lastmodif >= '{0}' and e.no_magasin IN({1}) ", StringSQL.FormatSQLDateTime(RefDate), StringSQL.GenerationIN(_Configuration.AdherentSync.Magasins), RefDateMax), delegate (SQLReaderResult resultat)
             {
                 int i = 0;
-                file.Write(date.DataReader.GetString(i++));
+                file.Write(resultat.DataReader.GetString(i++));
                 file.Write(';');
-                file.Write(GetDateHeure(date.DataReader.GetDateTime(i++)));
+                file.Write(GetDateHeure(resultat.DataReader.GetDateTime(i++)));
                 file.Write(';');
-                if (!date.DataReader.GetBoolean(i++))
+                if (!resultat.DataReader.GetBoolean(i++))
                 {
                     file.Write("REC");
                 }
@@ -742,22 +742,22 @@ FROM mvtdet as d LEFT JOIN mvtlig USING(no_mvtlig) LEFT JOIN mvtmagasin as e USI
                     file.Write("ANN");
                 }
                 file.Write(';');
-                if (!date.DataReader.IsDBNull(i++))
+                if (!resultat.DataReader.IsDBNull(i++))
                 {
-                    file.Write(date.DataReader.GetString(i - 1));
+                    file.Write(resultat.DataReader.GetString(i - 1));
                 }
                 file.Write(';');
-                file.Write(date.DataReader.GetString(i++));
+                file.Write(resultat.DataReader.GetString(i++));
                 file.Write(';');
-                file.Write(GetDate(date.DataReader.GetDateTime(i++)));
+                file.Write(GetDate(resultat.DataReader.GetDateTime(i++)));
                 file.Write(';');
-                file.Write(date.DataReader.GetString(i++));
+                file.Write(resultat.DataReader.GetString(i++));
                 file.Write(';');
-                file.Write(date.DataReader.GetString(i++));
+                file.Write(resultat.DataReader.GetString(i++));
                 file.Write(';');
-                file.Write(GetMontant(date.DataReader.GetDecimal(i++)));
+                file.Write(GetMontant(resultat.DataReader.GetDecimal(i++)));
                 file.Write(';');
-                file.WriteLine(GetMontant(date.DataReader.GetDecimal(i++)));
+                file.WriteLine(GetMontant(resultat.DataReader.GetDecimal(i++)));
             });
             }
         }
