@@ -63,21 +63,21 @@ namespace galreTo
 
             var tmp = ((VNWDaemon)ctx.Daemon).GetNewTmpFilename();
 
-            using(var str = new FileStream(tmp, FileMode.Create))
+            using(var stream = new FileStream(tmp, FileMode.Create))
             {
-                using (ZipOutputStream f = new ZipOutputStream(str))
+                using (ZipOutputStream zip = new ZipOutputStream(stream))
                 {
-                    Fournisseur(ctx, f);
-                    Produit(ctx, f);
-                    Article(ctx, f);
-                    Vte(ctx, f);
-                    DetVte(ctx, f);
-                    CarteFid(ctx, f);
-                    Payement(ctx, f);
-                    Stock(ctx, f);
-                    Commande(ctx, f);
-                    Reception(ctx, f);
-                    Client(ctx, f);
+                    Fournisseur(ctx, zip);
+                    Produit(ctx, zip);
+                    Article(ctx, zip);
+                    Vte(ctx, zip);
+                    DetVte(ctx, zip);
+                    CarteFid(ctx, zip);
+                    Payement(ctx, zip);
+                    Stock(ctx, zip);
+                    Commande(ctx, zip);
+                    Reception(ctx, zip);
+                    Client(ctx, zip);
                 }
             }
 
