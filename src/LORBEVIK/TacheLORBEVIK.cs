@@ -103,8 +103,6 @@ namespace galreTo
             }
 
             SendFiles(ctx, _Configuration.URL, _Configuration.EmailAddress, NoProfil, "", EmailSubject , MailBodyLines.ToString(), new[] { tmp }, new[] { GetNameFile("EXP", true) }, true, false);
-
-            return;
         }
 
         private string GetNameFile(string type, bool zip = false)
